@@ -112,12 +112,12 @@ namespace update
 
             try
             {
+                if (EndLine)
+                    Console.WriteLine(Txt);
+                else Console.Write(Txt);
                 StreamWriter sr = new StreamWriter(GetLogFileName(), true);
                 try
                 {
-                    if (EndLine)
-                        Console.WriteLine(Txt);
-                    else Console.Write(Txt);
                     sr.WriteLine(DateTime.Now.ToString() + " - " + Txt);
                 }
                 finally
@@ -490,11 +490,10 @@ namespace update
                             startInfo.FileName = Params.ExeFullFile;
                             if (Environment.OSVersion.Platform == PlatformID.Unix)
                             {
-                                // Under Mono the program is started through mono, with relative
-                                // names resolved against WorkingDir.
-                                if (startInfo.FileName.StartsWith("/"))
-                                    startInfo.FileName = "mono " + startInfo.FileName;
-                                else startInfo.FileName = "mono " + Params.WorkingDir + startInfo.FileName;
+                                // Under Mono a managed .exe given as FileName is started through
+                                // mono; relative names are resolved against WorkingDir.
+                                if (!startInfo.FileName.StartsWith("/"))
+                                    startInfo.FileName = Params.WorkingDir + startInfo.FileName;
                             }
                             if (Params.ExeMode == UpdateParams.ExecutingMethod.FrontEnd && Params.Host != "")
                             {

@@ -1,0 +1,7 @@
+namespace TemplateObjet
+{
+	[System.Serializable]
+	public abstract class AutoObject
+	{
+	}
+}
