@@ -23,4 +23,4 @@ for schema in 003_Port/src/Port.sql stubs/schema.sql 001_ImpressionDirectSaisieB
 	PGPASSWORD=caisse psql -q -v ON_ERROR_STOP=1 -h localhost -U caisse -d caisse -f $schema
 done
 dotnet build FrontEnd.slnx
-mono --debug ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/Debug/net48/Tests.exe
+mono --debug ${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/Debug/net48/Tests.exe
