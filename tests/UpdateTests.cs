@@ -120,10 +120,24 @@ namespace Tests
 
 			foreach (string f in Directory.GetFiles(Patch).Skip(2))
 				File.Delete(f);
-			Update(Params(UpdateParams.ExecutingMethod.Console).CreateParams());
+			Assert.Equal(-1, (sbyte)Update(Params(UpdateParams.ExecutingMethod.Console).CreateParams()));
 			Assert.Contains("il n'y a pas acces de fichier", File.ReadAllText(Travail + "update-polaris.txt"));
 			Assert.Equal("ancien", File.ReadAllText(Travail + "vieux.txt"));
 			Assert.Equal("ancien", File.ReadAllText(Travail + "f0.txt"));
+		}
+
+		[Fact]
+		public void JournalImpossibleOuCopieIncompleteEnEchec()
+		{
+			UpdateParams p = Params(UpdateParams.ExecutingMethod.Console);
+			p.WorkingDir = Travail + "absent/";
+			Assert.Equal(-1, (sbyte)Update(p.CreateParams()));
+
+			string sortie;
+			Outils.Lance("ln", "-s " + Patch + "disparu.txt " + Patch + "lien.txt", out sortie);
+			Assert.Equal(-1, (sbyte)Update(Params(UpdateParams.ExecutingMethod.Console).CreateParams()));
+			Assert.Contains("Copie incomplète", File.ReadAllText(Travail + "update-polaris.txt"));
+			Assert.False(File.Exists(Travail + "relance.txt"));
 		}
 
 		[Fact]

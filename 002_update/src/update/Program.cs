@@ -232,7 +232,9 @@ namespace update
             }
             catch (Exception e)
             {
-                throw e;
+                Logs("ERR : " + e.Message);
+                StopUpdate(-1);
+                return;
             }
             Logs("---");
             Logs("Mise à jour du " + DateTime.Now.ToString());
@@ -250,6 +252,7 @@ namespace update
                 if (tmpListFiles.Count < 10)
                 {
                     Logs("il n'y a pas acces de fichier");
+                    StopUpdate(-1);
                     return;
                 }
                 SourceFiles = tmpListFiles.ToArray();
@@ -448,12 +451,12 @@ namespace update
                 sAr = Directory.GetDirectories(Params.WorkingDir, "*.*");
                 foreach (string s in sAr)
                 {
-                    // In front-end mode, folders whose path contains contents, cache, local or log
+                    // In front-end mode, folders whose name contains contents, cache, local or log
                     // are kept; in other modes every subfolder is deleted.
                     if (Params.ExeMode != UpdateParams.ExecutingMethod.FrontEnd ||
-                        !(s.ToLower().Contains("contents") ||
-                        s.ToLower().Contains("cache") ||
-                        (s.ToLower().Contains("local") | s.ToLower().Contains("log"))))
+                        !(Path.GetFileName(s).ToLower().Contains("contents") ||
+                        Path.GetFileName(s).ToLower().Contains("cache") ||
+                        (Path.GetFileName(s).ToLower().Contains("local") | Path.GetFileName(s).ToLower().Contains("log"))))
                         try
                         {
                             Directory.Delete(s, true);
@@ -523,6 +526,7 @@ namespace update
                     }
                     Logs("Lancement effectué !");
                 }
+                else throw new Exception("Copie incomplète, le programme n'est pas relancé");
             }
             catch (Exception e)
             {
@@ -545,7 +549,7 @@ namespace update
             {
                 try
                 {
-                    FileStream f = System.IO.File.Open(repdconffile, System.IO.FileMode.Open);
+                    FileStream f = System.IO.File.Open(repdconffile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                     try
                     {
                         XmlReader xr = XmlReader.Create(f);
