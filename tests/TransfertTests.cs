@@ -32,7 +32,6 @@ namespace Tests
 			Outils.Insere(Ctx, "mvtent", 1, "Réassort");
 			Outils.Insere(Ctx, "mvtmagasin", 10L, 5001L, 1, new DateTime(2026, 12, 1), 1, 2, 1, 1);
 			Outils.Insere(Ctx, "mvtmagasin", 11L, 5002L, 3, new DateTime(2026, 12, 2), 1, 2, 1, null);
-			Outils.Insere(Ctx, "mvtmagasin", 12L, 5001L, 2, new DateTime(2026, 12, 3), 1, 2, 1, null);
 			Outils.Insere(Ctx, "marque", 1, "Marque B");
 			Outils.Insere(Ctx, "marque", 2, "Marque A");
 			Outils.Insere(Ctx, "sous_famille", 1, "RFS1");
@@ -107,11 +106,13 @@ namespace Tests
 		[Fact]
 		public void ReliquatSeulSansLigneAZeroMagasinsInverses()
 		{
+			Outils.Insere(Ctx, "mvtmagasin", 12L, 5001L, 2, new DateTime(2026, 12, 3), 1, 2, 1, null);
 			Ctx.SQLExecute("UPDATE magasin SET nom = @p0 WHERE no_magasin = 2", "Gare Part-Dieu");
 			Assert.Equal("\nRELIQUAT DE TRANSFERTS\nCode : 5001 Été 2026\nDate : " + string.Format("{0:d}", new DateTime(2026, 12, 3))
 				+ "\nDe 102 Gare Part-Dieu Lyon\nvers 101 Centre Paris\nEdite le :\n0000000000012\n12\n\n" + Entete + Ligne("3000000000012", "S", 5)
 				+ "\n------------------------------------------\nQuantité totale                          5\n"
 				+ "Préparé par :.............................\nReçu par :................................\n\n", Lisible(Imprime(10, 12)));
+			Assert.DoesNotContain("TRANSFERTS", Imprime(10));
 		}
 
 		[Fact]

@@ -94,10 +94,10 @@ public class ImpressionTransfert : CodePos, IEditPort
 				querie.Append(" LEFT JOIN magasin AS m ON (m.no_magasin = mm.no_magasin) ");
 				querie.Append(" LEFT JOIN magasin AS ml ON (ml.no_magasin = mm.no_magasinlien) ");	
 				querie.Append(" LEFT JOIN collection AS co ON (co.no_collection = mm.no_collection) ");
-				// Preparations and remainders are always kept. A transfer is kept only when none
-				// of the selected ids is a remainder. Rows are then ordered by Tri_Choisi, with
+				// Preparations and remainders are always kept. A transfer is kept only when the
+				// first query found no remainder. Rows are then ordered by Tri_Choisi, with
 				// no_mvtmagasin first.
-				querie.AppendFormat(" WHERE (mm.no_mvtmagasin IN({0}) AND (mm.typeent = {1} OR mm.typeent = {2} OR (mm.typeent = {3} and (SELECT COUNT(*) FROM mvtmagasin WHERE no_mvtmagasin IN({0}) AND typeent = {2}) = 0)))",
+				querie.AppendFormat(" WHERE (mm.no_mvtmagasin IN({0}) AND (mm.typeent = {1} OR mm.typeent = {2} OR (mm.typeent = {3} and (SELECT COUNT(*) FROM mvtmagasin WHERE no_mvtmagasin IN({4}) AND typeent = {2}) = 0)))",
 					RepCommon.StringSQL.GenerationIN(param.No_Entetes), (int)TypeEnt.PrepaBon, (int)TypeEnt.Reliquat, (int)TypeEnt.Transfert, RepCommon.StringSQL.GenerationIN(listmvt));
 				querie.Append(Tri_Choisi(_Params));
 
@@ -367,9 +367,14 @@ public class ImpressionTransfert : CodePos, IEditPort
 							}
 						});
 
-						((TemplateObjet.ProgressTraitment)reader).Execute(ContexteMetier.ProgressTraitment);
-
-						((TemplateObjet.ISqlConnectionsPoolPrimaire)ContexteMetier.Pool).RestaureOptimisation(raw.SQLConnection);
+						try
+						{
+							((TemplateObjet.ProgressTraitment)reader).Execute(ContexteMetier.ProgressTraitment);
+						}
+						finally
+						{
+							((TemplateObjet.ISqlConnectionsPoolPrimaire)ContexteMetier.Pool).RestaureOptimisation(raw.SQLConnection);
+						}
 					});
 
 				Command(SautLigne);
