@@ -170,8 +170,8 @@ namespace Tests
 		{
 			ParamPort.OptionPort.Assembly[0].Z = typeof(EditTest).AssemblyQualifiedName;
 			List<string> magasins = new List<string> { "1" };
-			Option.PrintZ(Ctx, new DateTime(2026, 12, 1), new DateTime(2026, 12, 2), magasins, false, 1, 3, true, false, true);
-			Assert.Equal(new object[] { new DateTime(2026, 12, 1), new DateTime(2026, 12, 2), magasins, false, 1, 3, true, false, true }, Assert.Single(EditTest.Appels));
+			Option.PrintZ(Ctx, new DateTime(2026, 12, 1), new DateTime(2026, 12, 2), magasins, false, 1, 3, true, false, true, true);
+			Assert.Equal(new object[] { new DateTime(2026, 12, 1), new DateTime(2026, 12, 2), magasins, false, 1, 3, true, false, true, true }, Assert.Single(EditTest.Appels));
 		}
 
 		[Fact]

@@ -504,7 +504,7 @@ namespace Port
 			}
 			IEditPort Edit = (IEditPort)System.Activator.CreateInstance(Type.GetType(ParamPort.OptionPort.Assembly[(int)TypePortParam].Z));
 			Edit.Port = this.CreatePort();
-			Edit.Print(Source, DateDeb, DateFin, ListMags, TouteCaisse, CaisseDeb, CaisseFin, RemiseBanque, Bons, RemiseEs);
+			Edit.Print(Source, DateDeb, DateFin, ListMags, TouteCaisse, CaisseDeb, CaisseFin, RemiseBanque, Bons, RemiseEs, CumuleZ);
 		}
 
 		/// <summary>
