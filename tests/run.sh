@@ -19,7 +19,7 @@ DROP ROLE IF EXISTS caisse;
 CREATE ROLE caisse LOGIN PASSWORD :'mdp';
 CREATE DATABASE caisse OWNER caisse;
 FIN
-for schema in 003_Port/src/Port.sql stubs/schema.sql 001_ImpressionDirectSaisieBar/src/ImpressionDirect.SaisieBar.sql; do
+for schema in Port/src/Port.sql stubs/schema.sql ImpressionDirectSaisieBar/src/ImpressionDirect.SaisieBar.sql; do
 	PGPASSWORD=caisse psql -q -v ON_ERROR_STOP=1 -h localhost -U caisse -d caisse -f $schema
 done
 dotnet build FrontEnd.slnx
