@@ -10,7 +10,6 @@ using piu_GestionStock.Metier.Vente;
 using TemplateObjet.ParamsControl.TypeParametre;
 using CustomReports;
 using piu_GestionStock.Metier.Mouvement;
-using System.Collections.Generic;
 using TemplateObjet.API;
 using piu_Systeme.IMail;
 
@@ -225,23 +224,23 @@ namespace Port
                             Width = 80
                         };
 
-                        UMessage word = new UMessage();
-                        word.BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageTicketPDF;
+                        UMessage mail = new UMessage();
+                        mail.BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageTicketPDF;
                         if (SansPrix)
-                            word.Subject = LoadPack.StringFormat("Votre ticket à donner avec votre cadeau de {1} du {0:d}", Vte.MetierJourneeVente.GetEntVteDateVte(), Vte.MetierJourneeVente.GetNomMagasin());
+                            mail.Subject = LoadPack.StringFormat("Votre ticket à donner avec votre cadeau de {1} du {0:d}", Vte.MetierJourneeVente.GetEntVteDateVte(), Vte.MetierJourneeVente.GetNomMagasin());
                         else
-                            word.Subject = LoadPack.StringFormat("Votre ticket de {1} du {0:d}", Vte.MetierJourneeVente.GetEntVteDateVte(), Vte.MetierJourneeVente.GetNomMagasin());
+                            mail.Subject = LoadPack.StringFormat("Votre ticket de {1} du {0:d}", Vte.MetierJourneeVente.GetEntVteDateVte(), Vte.MetierJourneeVente.GetNomMagasin());
 
                         if (EmailManuel != "" && TemplateObjet.API.FormatString.IsMail(EmailManuel))
-                            word.AddRecipient(EmailManuel);
+                            mail.AddRecipient(EmailManuel);
                         else
-                            word.AddRecipient(Vte.MetierCarteClient.GetMembreMail1());
+                            mail.AddRecipient(Vte.MetierCarteClient.GetMembreMail1());
 
                         // The file built by BuildAndRenderToPDF is attached, named after the
                         // subject, with a ".pdf" extension. GetModeEcole() must have a value
                         // because of the .Value.
-                        word.AddAttachment(UMessageAttachment.CreateFromFile(CustomReport.BuildAndRenderToPDF(ContexteMetier, null, opts, Size, true, Vte.GetModeEcole().Value, "SPECIMEN", new string[] { no_ligvte?.ToString() }), word.Subject, null, true), ext: ".pdf");
-                        word.Send(ContexteMetier, "{{mag}}");
+                        mail.AddAttachment(UMessageAttachment.CreateFromFile(CustomReport.BuildAndRenderToPDF(ContexteMetier, null, opts, Size, true, Vte.GetModeEcole().Value, "SPECIMEN", new string[] { no_ligvte?.ToString() }), mail.Subject, null, true), ext: ".pdf");
+                        mail.Send(ContexteMetier, "{{mag}}");
                         PostMailAvecSucces = true;
                     }
                     catch (Exception e)
@@ -324,18 +323,18 @@ namespace Port
 							Width = 80
 						};
 
-						UMessage word = new UMessage();
-						word.BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageCartePrePPDF;
+						UMessage mail = new UMessage();
+						mail.BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageCartePrePPDF;
 						
-                        word.Subject = LoadPack.StringFormat("Votre ticket de carte pré-payée de {1} du {0:d}", Vte.MetierJourneeVente.GetEntVteDateVte(), Vte.MetierJourneeVente.GetNomMagasin());
+                        mail.Subject = LoadPack.StringFormat("Votre ticket de carte pré-payée de {1} du {0:d}", Vte.MetierJourneeVente.GetEntVteDateVte(), Vte.MetierJourneeVente.GetNomMagasin());
 
 						if (EmailManuel != "" && TemplateObjet.API.FormatString.IsMail(EmailManuel))
-							word.AddRecipient(EmailManuel);
+							mail.AddRecipient(EmailManuel);
 						else
-							word.AddRecipient(Vte.MetierCarteClient.GetMembreMail1());
+							mail.AddRecipient(Vte.MetierCarteClient.GetMembreMail1());
 
-						word.AddAttachment(UMessageAttachment.CreateFromFile(CustomReport.BuildAndRenderToPDF(ContexteMetier, null, opts, Size, true, false, "SPECIMEN", new string[] { MetierCPCarte.GetCPCarteNoCPCarte()?.ToString() }), word.Subject, null, true), ext: ".pdf");
-						word.Send(ContexteMetier, "{{mag}}");
+						mail.AddAttachment(UMessageAttachment.CreateFromFile(CustomReport.BuildAndRenderToPDF(ContexteMetier, null, opts, Size, true, false, "SPECIMEN", new string[] { MetierCPCarte.GetCPCarteNoCPCarte()?.ToString() }), mail.Subject, null, true), ext: ".pdf");
+						mail.Send(ContexteMetier, "{{mag}}");
 						PostMailAvecSucces = true;
 					}
 					catch (Exception e)
@@ -414,21 +413,21 @@ namespace Port
 								Width = 80
 							};
 
-							UMessage word = new UMessage();
+							UMessage mail = new UMessage();
                             // Texte du bodymail
-							word.BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageTicketServicePDF;
+							mail.BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageTicketServicePDF;
 
 							// The service title is upper-cased for the subject. A null Titre would
 							// throw here, and the catch below would turn that into a printed copy.
-							word.Subject = LoadPack.StringFormat("Votre ticket de [{2}] de {1} du {0:d}", Vte.MetierJourneeVente.GetEntVteDateVte(), Vte.MetierJourneeVente.GetNomMagasin(), MetierTicketService.InfoService.Titre.ToUpper());
+							mail.Subject = LoadPack.StringFormat("Votre ticket de [{2}] de {1} du {0:d}", Vte.MetierJourneeVente.GetEntVteDateVte(), Vte.MetierJourneeVente.GetNomMagasin(), MetierTicketService.InfoService.Titre.ToUpper());
 
 							if (EmailManuel != "" && TemplateObjet.API.FormatString.IsMail(EmailManuel))
-								word.AddRecipient(EmailManuel);
+								mail.AddRecipient(EmailManuel);
 							else
-								word.AddRecipient(Vte.MetierCarteClient.GetMembreMail1());
+								mail.AddRecipient(Vte.MetierCarteClient.GetMembreMail1());
 
-							word.AddAttachment(UMessageAttachment.CreateFromFile(CustomReport.BuildAndRenderToPDF(ContexteMetier, null, opts, Size, true, false, "SPECIMEN", new string[] { Vte.GetLigVteNoLigVte().Value.ToString() }),  word.Subject, null, true), ext:".pdf");
-							word.Send(ContexteMetier, "{{mag}}");
+							mail.AddAttachment(UMessageAttachment.CreateFromFile(CustomReport.BuildAndRenderToPDF(ContexteMetier, null, opts, Size, true, false, "SPECIMEN", new string[] { Vte.GetLigVteNoLigVte().Value.ToString() }),  mail.Subject, null, true), ext:".pdf");
+							mail.Send(ContexteMetier, "{{mag}}");
 							PostMailAvecSucces = true;
 						}
 						catch (Exception e)
@@ -631,18 +630,18 @@ namespace Port
 								Width = 80
 							};
 
-							UMessage word = new UMessage();
+							UMessage mail = new UMessage();
 
-							word.BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageBonPDF;
-							word.Subject = LoadPack.StringFormat("Votre [{2}] de {1} du {0:d}", Vte.MetierJourneeVente.GetEntVteDateVte(), Vte.MetierJourneeVente.GetNomMagasin(), titre);
+							mail.BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageBonPDF;
+							mail.Subject = LoadPack.StringFormat("Votre [{2}] de {1} du {0:d}", Vte.MetierJourneeVente.GetEntVteDateVte(), Vte.MetierJourneeVente.GetNomMagasin(), titre);
 
 							if (EmailManuel != "" && TemplateObjet.API.FormatString.IsMail(EmailManuel))
-								word.AddRecipient(EmailManuel);
+								mail.AddRecipient(EmailManuel);
 							else
-								word.AddRecipient(Vte.MetierCarteClient.GetMembreMail1());
+								mail.AddRecipient(Vte.MetierCarteClient.GetMembreMail1());
 
-							word.AddAttachment(UMessageAttachment.CreateFromFile(CustomReport.BuildAndRenderToPDF(ContexteMetier, null, opts, Size, true, false, "SPECIMEN", new string[] { Bon.GetBonNoBon().ToString() }), word.Subject, null, true), ext:".pdf");
-							word.Send(ContexteMetier, "{{mag}}");
+							mail.AddAttachment(UMessageAttachment.CreateFromFile(CustomReport.BuildAndRenderToPDF(ContexteMetier, null, opts, Size, true, false, "SPECIMEN", new string[] { Bon.GetBonNoBon().ToString() }), mail.Subject, null, true), ext:".pdf");
+							mail.Send(ContexteMetier, "{{mag}}");
 							PostMailAvecSucces = true;
 
 						}
