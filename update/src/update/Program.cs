@@ -26,8 +26,7 @@ namespace update
 
         /// <summary>
         /// Gates _DoUpdate; in console and service mode it is set before the call, in front-end
-        /// mode it must be set elsewhere once the window is ready, otherwise the worker thread
-        /// waits forever.
+        /// mode FrontEndUpdate sets it once the window is shown.
         /// </summary>
         public static readonly AutoResetEvent GeneralSignal = new AutoResetEvent(false);
         
@@ -153,16 +152,16 @@ namespace update
                     // Ouvre l'objet MMF
                     MemoryMappedFile = System.IO.MemoryMappedFiles.MemoryMappedFile.OpenExisting("update_db_vega");
                     // Et le premier message n'est pas encore lue
-                    byte FirstSendMessageStatus = (byte)0;
+                    byte FirstSendMessageStatus = 0;
                     using (System.IO.MemoryMappedFiles.MemoryMappedViewAccessor view_accessor = MemoryMappedFile.CreateViewAccessor())
                         view_accessor.Read<byte>(1, out FirstSendMessageStatus);
-                    if (FirstSendMessageStatus == (byte)2)
+                    if (FirstSendMessageStatus == 2)
                         return -1;
                     
                     // Ajoute un message
                     using (System.IO.MemoryMappedFiles.MemoryMappedViewAccessor view_accessor = MemoryMappedFile.CreateViewAccessor())
                     {
-                        byte ByteToWrite = (byte)1;
+                        byte ByteToWrite = 1;
                         view_accessor.Write(0, ref ByteToWrite);
                     }
                     // Leaves the other process three seconds to answer before byte 1 is read
@@ -170,10 +169,10 @@ namespace update
                     System.Threading.Thread.Sleep(3000);
                     
                     // Et le premier message n'est pas encore lue
-                    FirstSendMessageStatus = (byte)0;
+                    FirstSendMessageStatus = 0;
                     using (System.IO.MemoryMappedFiles.MemoryMappedViewAccessor view_accessor = MemoryMappedFile.CreateViewAccessor())
                         view_accessor.Read<byte>(1, out FirstSendMessageStatus);
-                    if (FirstSendMessageStatus == (byte)2)
+                    if (FirstSendMessageStatus == 2)
                         return -1;
                 }
                 catch(FileNotFoundException)
@@ -197,7 +196,7 @@ namespace update
                 patchThread.Start();
 
                 // Blocks until the form closes, which StopUpdate triggers from the worker thread.
-                Application.Run(feUpdate);;
+                Application.Run(feUpdate);
             }
             else
             {
