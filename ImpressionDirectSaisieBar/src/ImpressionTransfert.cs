@@ -145,44 +145,44 @@ public class ImpressionTransfert : CodePos, IEditPort
 
 								MetierMvt.TypeRealMvt real_type_mvt = (MetierMvt.TypeRealMvt)SqlDataResult.DataReader.GetInt32(14);
 
-								int qteMvt = SqlDataResult.DataReader.GetInt32(12);
-								int qtecde = SqlDataResult.DataReader.GetInt32(13);
+								int qtecde = SqlDataResult.DataReader.GetInt32(12);
+								int qteMvt = SqlDataResult.DataReader.GetInt32(13);
 								int qtenonatt= SqlDataResult.DataReader.GetInt32(27);
 
 								int qte = 0;
 
-								// Worked examples for a transfer, with qteMvt from column 12,
-								// qtenonatt 2 and qtecde 5. If qteMvt is 10, then 10 - 2 = 8,
-								// which is not below 5, so 8 is printed. If qtecde is 9 instead, 9
+								// Worked examples for a transfer, with qtecde from column 12,
+								// qtenonatt 2 and qteMvt 5. If qtecde is 10, then 10 - 2 = 8,
+								// which is not below 5, so 8 is printed. If qteMvt is 9 instead, 9
 								// is printed.
 								switch(real_type_mvt)
 								{
 									case MetierMvt.TypeRealMvt.transfert:
 									{
-										if(Math.Abs(qteMvt) >= Math.Abs(qtenonatt))
-											qte = qteMvt - qtenonatt;
+										if(Math.Abs(qtecde) >= Math.Abs(qtenonatt))
+											qte = qtecde - qtenonatt;
 
-										if(Math.Abs(qte) < Math.Abs(qtecde))
-											qte = qtecde;
+										if(Math.Abs(qte) < Math.Abs(qteMvt))
+											qte = qteMvt;
 									}break;
-									// For a remainder the ordered quantity is taken off what is
-									// left. With 10, 2 and 3: (10 - 2) - 3 = 5. If what is left is
-									// smaller than the ordered quantity, the line prints nothing.
-									// If |qteMvt| < |qtenonatt|, qte stays 0 before that test.
+									// For a remainder the moved quantity is taken off what is left of
+									// the order. With 10, 2 and 3: (10 - 2) - 3 = 5. If what is left is
+									// smaller than the moved quantity, the line prints nothing.
+									// If |qtecde| < |qtenonatt|, qte stays 0 before that test.
 									case MetierMvt.TypeRealMvt.reliquat:
 									{
-										if(Math.Abs(qteMvt) >= Math.Abs(qtenonatt))
-											qte = qteMvt - qtenonatt;
+										if(Math.Abs(qtecde) >= Math.Abs(qtenonatt))
+											qte = qtecde - qtenonatt;
 										
-										if(Math.Abs(qte) >= Math.Abs(qtecde))
-											qte = qte - qtecde;
+										if(Math.Abs(qte) >= Math.Abs(qteMvt))
+											qte = qte - qteMvt;
 										else
 											qte = 0;
 
 									}break;
 									case MetierMvt.TypeRealMvt.preparation:
 									{
-										qte = qteMvt;
+										qte = qtecde;
 									}break;
 								}
 
@@ -226,8 +226,8 @@ public class ImpressionTransfert : CodePos, IEditPort
 										// criteria of the new slip always print their headers.
 										totalqte = 0;
 										_last_codeModele = "";
-										_last_noMvtMagasin = _last_noMvtMagasin = no_mvtmagasin;
-										_last_libcrit = _last_libcrit = new string[2]{"", ""};
+										_last_noMvtMagasin = no_mvtmagasin;
+										_last_libcrit = new string[2]{"", ""};
 
 										Int64 no = SqlDataResult.DataReader.GetInt64(16);
 										string code = SqlDataResult.DataReader.GetString(17);
@@ -344,7 +344,7 @@ public class ImpressionTransfert : CodePos, IEditPort
 
 								
 									_WriteLigneLeft(valcolonnes, qte.ToString());
-									totalqte +=System.Convert.ToInt32(qte);
+									totalqte += qte;
 								}
 							}
 
